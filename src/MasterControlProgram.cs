@@ -65,8 +65,8 @@ public class MasterControlProgram : MonoBehaviour {
     /// </summary>
     void FixedUpdate() {
         if (_timerRunning) {
-            displayLevelTimer(hourGlass);
             if (hourGlass >= 0) {
+                displayLevelTimer(hourGlass);
                 hourGlass -= Time.deltaTime;
             } else {
                 _timerRunning = false;
@@ -85,8 +85,9 @@ public class MasterControlProgram : MonoBehaviour {
                     toggleSplashandQuestion();
                 } else {
                     // DisplayQuestion has already restarted the timer; this re-opens answering for
-                    // the new question.
+                    // the new question, with no answer chosen yet.
                     _questionAnswered = false;
+                    answerNumber = 0;
                 }
             }
         }
@@ -127,8 +128,7 @@ public class MasterControlProgram : MonoBehaviour {
         setConnectionStatus(ClientSocket.LoopConnect());
 
         if (! ClientSocket._connected) {
-            // This toggles rather than shows, so a second failure hides the button again.
-            btnResetCon.SetActive(!btnResetCon.activeSelf);
+            btnResetCon.SetActive(true);
         } else {
             waitingMessage.GetComponent<Text>().text = "Awaiting Additional Players";
             // Joining sets the player, game and survey names that getQuestion sends, so it has to
@@ -155,7 +155,7 @@ public class MasterControlProgram : MonoBehaviour {
         if (_surveyName.ToLower().Equals("closed")) {
             setConnectionStatus("Entry denied. The " + requestedGame + " Game already underway.");
             waitingMessage.GetComponent<Text>().text = "Game already underway";
-            btnResetCon.SetActive(!btnResetCon.activeSelf);
+            btnResetCon.SetActive(true);
         } else {
             playerName.text = _playerName;
             gameName.text = _gameName;
@@ -316,5 +316,9 @@ public class MasterControlProgram : MonoBehaviour {
 
     public void toggleWaitingPanel(bool visible) {
         waitingPanel.SetActive(visible);
+    }
+
+    void OnApplicationQuit() {
+        ClientSocket.DisconnectSocket();
     }
 }
