@@ -63,8 +63,8 @@ public class QuizServer {
 				}
 				new Thread(() => Serve(connection)) { IsBackground = true }.Start();
 			}
-		} catch (SocketException) {
-			// Stop ends the listener.
+		} catch (Exception e) when (e is SocketException || e is InvalidOperationException) {
+			// Stop ends the listener, while it waits or between two connections.
 		}
 	}
 
