@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using SocketSet;
@@ -19,11 +18,8 @@ public class JobTests : IDisposable {
 	readonly string survey = Path.Combine(Path.GetTempPath(), "quiz.txt");
 	QuizServer server;
 
-	// The client's socket is static, so each test begins with a fresh one, as a fresh program would.
+	// The client's socket is static: each test ends by disconnecting it, which leaves a fresh one for the next.
 	public JobTests() {
-		typeof(ClientSocket).GetField("_clientSocket", BindingFlags.NonPublic | BindingFlags.Static)
-			.SetValue(null, new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp));
-		ClientSocket._connected = false;
 		ClientSocket._serverAddress = "127.0.0.1";
 		File.WriteAllLines(survey, new[] { "Q one:10:A:20:B:30:C:40:D:50:E:60:F", "Q two:1:G:2:H:3:I:4:J:5:K:6:L" });
 	}
@@ -245,10 +241,11 @@ public class JobTests : IDisposable {
 	}
 
 	[Fact]
-	public void QuittingClosesTheConnection() {
+	public void QuittingClosesTheConnectionAndAReconnectOpensANewOne() {
 		Serve();
 		Connect();
 		Engine.Quit();
 		Assert.Equal("Connection Closed", ClientSocket.SendRequest("scores:quiz"));
+		Assert.Equal("Connected to Server", ClientSocket.LoopConnect());
 	}
 }

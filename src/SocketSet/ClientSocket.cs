@@ -34,15 +34,18 @@ namespace SocketSet {
         }
 
         /// <summary>
-        /// Socket errors during shutdown are logged and ignored.
+        /// Socket errors during shutdown are logged and ignored. The socket is then closed, and a fresh
+        /// one is left for the next LoopConnect.
         /// </summary>
         public static void DisconnectSocket() {
             try {
                 _clientSocket.Shutdown(SocketShutdown.Both);
-                _clientSocket.Close();
             } catch (Exception e) {
                 Debug.Log("An error occurred trying to disconnect the socket.");
             }
+            _clientSocket.Close();
+            _clientSocket = new Socket(AddressFamily.InterNetwork,
+                SocketType.Stream, ProtocolType.Tcp);
         }
 
         /// <summary>
