@@ -134,6 +134,9 @@ public class MasterControlProgram : MonoBehaviour {
             // Joining sets the player, game and survey names that getQuestion sends, so it has to
             // come before the first question request.
             JoinGame("game:" + requestedGame);
+            if (_surveyName.ToLower().Equals("closed")) {
+                return;
+            }
             toggleScorePanel();
             toggleWaitingPanel(false);
             DisplayQuestion(getQuestion(answerNumber));
@@ -263,7 +266,7 @@ public class MasterControlProgram : MonoBehaviour {
     public void displayLevelTimer(float theTime) {
         int min = Mathf.FloorToInt(theTime / 60f);
         int sec = Mathf.FloorToInt(theTime - (min * 60));
-        string formattedText = string.Format("{00}", sec);
+        string formattedText = string.Format("{0:00}", sec);
 
         if (theTime == 0) {
             timer.text = "--";

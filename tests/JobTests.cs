@@ -165,6 +165,7 @@ public class JobTests : IDisposable {
 		game.ConnectToServer();
 		Assert.Equal("Entry denied. The quiz Game already underway.", Text(game.txtNetStat));
 		Assert.True(game.btnResetCon.activeSelf);
+		Assert.True(game.scorePanelContainer.activeSelf);
 	}
 
 	[Fact]
@@ -179,7 +180,7 @@ public class JobTests : IDisposable {
 			Engine.Frame(0.02f);
 		}
 		Assert.Equal("Q two", game.question.text);
-		Assert.Equal("0", game.timer.text);
+		Assert.Equal("00", game.timer.text);
 		Run(26);
 		Assert.Equal(new[] { "Player1:20" }, Rows());
 	}
