@@ -188,25 +188,25 @@ public class MasterControlProgram : MonoBehaviour {
     /// id throws, and that is treated as "score", which ends the round.
     /// </summary>
     private string DisplayQuestion(string response) {
-        string[] charResult = ParseString(response);
-        if (charResult[0].Equals("score")) {
+        string[] fields = ParseString(response);
+        if (fields[0].Equals("score")) {
             return "score";
         }
 
         try {
-            char[] question = charResult[0].ToCharArray();
+            char[] questionId = fields[0].ToCharArray();
             // Takes characters 2 and 3 of the id, so an id of "ab07" gives "07".
-            _questionName = question[2].ToString() + question[3].ToString();
+            _questionName = questionId[2].ToString() + questionId[3].ToString();
             
             setConnectionStatus("Connected - Playing Game");
             if(!playPanel.activeSelf){
                 togglePlayPanel();
             }
-            this.question.text = charResult[1];
+            question.text = fields[1];
 
             for (int i = 1; i < 7; i++) {
-                _score[i] = charResult[i * 3];
-                btn[i-1].text = i + ": " + charResult[i*3+1];
+                _score[i] = fields[i * 3];
+                btn[i-1].text = i + ": " + fields[i*3+1];
             }
 
             hourGlass = timerAmount;
@@ -254,10 +254,10 @@ public class MasterControlProgram : MonoBehaviour {
     //-------------------------------
     private static string processGameReqResponse(string response) {
         Debug.Log("processGameReqResponse:Looking for GameName to be closed");
-        string[] charResult = ParseString(response);
-        _playerName = charResult[0];
-        _gameName = charResult[2];
-        _surveyName = charResult[4];
+        string[] fields = ParseString(response);
+        _playerName = fields[0];
+        _gameName = fields[2];
+        _surveyName = fields[4];
         Debug.Log("processGameReqResponse:_gameName:" + _gameName);
         return String.Empty;
     }
@@ -280,8 +280,8 @@ public class MasterControlProgram : MonoBehaviour {
         string response = string.Empty;
         response = ClientSocket.SendRequest("scores:" + _gameName);
 
-        string[] charResult = ParseString(response);
-        DisplayScore(charResult);
+        string[] fields = ParseString(response);
+        DisplayScore(fields);
 
     }
 
