@@ -96,7 +96,7 @@ public class MasterControlProgram : MonoBehaviour {
     //-----------------------------
     public void InitializeObjects(){
         Debug.Log("InitializeObjects:Begin");
-        requestedGame = inputGameName.GetComponent<Text>().text;
+        requestedGame = inputGameName.text;
         playerScore = txtPlayerScore.GetComponent<Text>();
         playerName = txtPlayerName.GetComponent<Text>();
         gameName = txtGameName.GetComponent<Text>();
@@ -109,7 +109,7 @@ public class MasterControlProgram : MonoBehaviour {
         
         toggleSplashandQuestion();
 
-        for (int i = 0; i < 7; i++){
+        for (int i = 0; i < _score.Length; i++){
             _score[i] = "0";
         }
         _playerName = string.Empty;
@@ -130,7 +130,7 @@ public class MasterControlProgram : MonoBehaviour {
         if (! ClientSocket._connected) {
             btnResetCon.SetActive(true);
         } else {
-            waitingMessage.GetComponent<Text>().text = "Awaiting Additional Players";
+            waitingMessage.text = "Awaiting Additional Players";
             // Joining sets the player, game and survey names that getQuestion sends, so it has to
             // come before the first question request.
             JoinGame("game:" + requestedGame);
@@ -145,9 +145,8 @@ public class MasterControlProgram : MonoBehaviour {
     }
 
     private void JoinGame(string req) {
-        string response = String.Empty;
         Debug.Log("request sent: " + req);
-        response = ClientSocket.SendRequest(req);
+        string response = ClientSocket.SendRequest(req);
         
         
         Debug.Log("response Received: " + response);
@@ -157,13 +156,13 @@ public class MasterControlProgram : MonoBehaviour {
         // entry is refused.
         if (_surveyName.ToLower().Equals("closed")) {
             setConnectionStatus("Entry denied. The " + requestedGame + " Game already underway.");
-            waitingMessage.GetComponent<Text>().text = "Game already underway";
+            waitingMessage.text = "Game already underway";
             btnResetCon.SetActive(true);
         } else {
             playerName.text = _playerName;
             gameName.text = _gameName;
             setConnectionStatus("Awaiting 1st question...");
-            waitingMessage.GetComponent<Text>().text = "Awaiting 1st question...";
+            waitingMessage.text = "Awaiting 1st question...";
         }
         
 
@@ -204,7 +203,7 @@ public class MasterControlProgram : MonoBehaviour {
             }
             question.text = fields[1];
 
-            for (int i = 1; i < 7; i++) {
+            for (int i = 1; i < _score.Length; i++) {
                 _score[i] = fields[i * 3];
                 btn[i-1].text = i + ": " + fields[i*3+1];
             }
@@ -220,8 +219,7 @@ public class MasterControlProgram : MonoBehaviour {
     //------------------------------
     private static string[] ParseString(string stringToParse){
         char delimiter = ':';
-        var substrings = stringToParse.Split(delimiter);
-        return substrings;
+        return stringToParse.Split(delimiter);
     }
 
     //------------------------------
@@ -277,8 +275,7 @@ public class MasterControlProgram : MonoBehaviour {
 
     //-------------------------
     public void getScores() {
-        string response = string.Empty;
-        response = ClientSocket.SendRequest("scores:" + _gameName);
+        string response = ClientSocket.SendRequest("scores:" + _gameName);
 
         string[] fields = ParseString(response);
         DisplayScore(fields);
