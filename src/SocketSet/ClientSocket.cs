@@ -57,18 +57,16 @@ namespace SocketSet {
             string response = string.Empty;
             try {
                 if (_clientSocket.Connected) {
-                    byte[] _request = Encoding.ASCII.GetBytes(req);
+                    byte[] request = Encoding.ASCII.GetBytes(req);
                     //send the request
-                    _clientSocket.Send(_request);
+                    _clientSocket.Send(request);
                     
                     //receive the respsonse
-                    byte[] _buffer = new byte[1024];
+                    byte[] buffer = new byte[1024];
                     // Receive returns 0 once the server closes, which gives an empty string.
-                    int rec = _clientSocket.Receive(_buffer);
-                    byte[] data = new byte[rec];
-                    Array.Copy(_buffer, data, rec);
+                    int rec = _clientSocket.Receive(buffer);
                     
-                    response = Encoding.ASCII.GetString(data);
+                    response = Encoding.ASCII.GetString(buffer, 0, rec);
                 } else {
                     response = "Connection Closed";
                 }
