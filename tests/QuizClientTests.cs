@@ -1,4 +1,4 @@
-// One test for each job of the quiz client, then the error paths they rest on: through the example's scene and
+// One test for each thing the quiz client does, then the error paths they rest on: through the example's scene and
 // the engine stand-in's frames in simulated time, against the quiz server's stand-in on 127.0.0.1 port 100.
 using System;
 using System.IO;
@@ -13,13 +13,13 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests : IDisposable {
+public class QuizClientTests : IDisposable {
 	readonly MasterControlProgram game = Example.BuildScene();
 	readonly string survey = Path.Combine(Path.GetTempPath(), "quiz.txt");
 	QuizServer server;
 
 	// The client's socket is static: each test ends by disconnecting it, which leaves a fresh one for the next.
-	public JobTests() {
+	public QuizClientTests() {
 		ClientSocket._serverAddress = "127.0.0.1";
 		File.WriteAllLines(survey, new[] { "Q one:10:A:20:B:30:C:40:D:50:E:60:F", "Q two:1:G:2:H:3:I:4:J:5:K:6:L" });
 	}
